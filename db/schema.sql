@@ -1,0 +1,45 @@
+-- The project's own schema on PostgreSQL. Each Oracle package is a schema; its procedures are
+-- PL/pgSQL functions whose OUT parameters carry the procedure's outputs (a cursor as refcursor).
+
+-- MADA settlement entries: listed, submitted, approved and deleted by the Monthly Settlement page,
+-- and written to the settlement (GL) file by SettlProcessor once approved.
+CREATE TABLE mada_settl_entry (
+    entry_id     serial PRIMARY KEY,
+    settl_date   varchar(6) NOT NULL,             -- yyMMdd
+    file_number  numeric NOT NULL,
+    event_code   varchar(20) NOT NULL,
+    description  varchar(200),
+    gl_account   varchar(30),
+    branch_code  varchar(10),
+    debit_amt    numeric(18,2) NOT NULL DEFAULT 0,
+    credit_amt   numeric(18,2) NOT NULL DEFAULT 0,
+    currency     varchar(3) NOT NULL DEFAULT 'SAR',
+    narrative    varchar(200),
+    status       varchar(20) NOT NULL DEFAULT 'Entered',
+    auto_entry   char(1) NOT NULL DEFAULT 'Y',
+    cs_gl_code   varchar(3),                      -- 001 submitted, 008 rejected, 002 approved
+    gl_file_name varchar(100)
+);
+
+CREATE SCHEMA mada_settl;
+
+-- The date's approved entries for the settlement file; p_status is "Successful" or the reason.
+CREATE FUNCTION mada_settl.fetch_entries(p_settl_date varchar, OUT p_res_code numeric, OUT p_res_msg varchar,
+                                         OUT p_output refcursor, OUT p_status varchar) AS $$
+BEGIN
+    OPEN p_output FOR
+        SELECT settl_date, file_number, event_code, gl_account, branch_code, currency, debit_amt, credit_amt, description
+          FROM mada_settl_entry WHERE settl_date = p_settl_date AND cs_gl_code = '002' ORDER BY entry_id;
+    IF EXISTS (SELECT 1 FROM mada_settl_entry WHERE settl_date = p_settl_date AND cs_gl_code = '002') THEN
+        p_res_code := 0; p_res_msg := 'Successful'; p_status := 'Successful';
+    ELSE
+        p_res_code := 1; p_res_msg := 'No approved entries for ' || p_settl_date; p_status := p_res_msg;
+    END IF;
+END $$ LANGUAGE plpgsql;
+
+-- Records the settlement file's name against the date's approved entries.
+CREATE FUNCTION mada_settl.update_file_name(p_settl_date varchar, v_file_name varchar, OUT p_status varchar) AS $$
+BEGIN
+    UPDATE mada_settl_entry SET gl_file_name = v_file_name WHERE settl_date = p_settl_date AND cs_gl_code = '002';
+    p_status := 'Successful';
+END $$ LANGUAGE plpgsql;
