@@ -43,3 +43,25 @@ BEGIN
     UPDATE mada_settl_entry SET gl_file_name = v_file_name WHERE settl_date = p_settl_date AND cs_gl_code = '002';
     p_status := 'Successful';
 END $$ LANGUAGE plpgsql;
+
+-- Funds-transfer messages sent over MQ (LanneRo.InsertSentMsg) and their replies (UpdtMsgRsp).
+CREATE SEQUENCE mq_msg_seq;
+CREATE TABLE mq_msg (
+    msg_rquid    varchar(20) PRIMARY KEY,
+    record_date  varchar(8),
+    status       varchar(20),
+    service_name varchar(30),
+    timeout      varchar(10),
+    msg_to_send  varchar(2000),
+    msg_received varchar(4000),
+    received_at  timestamp
+);
+
+CREATE SCHEMA mqprocessor;
+
+-- Stores the received message on the row of that id: 0 when a row was updated, else 1.
+CREATE FUNCTION mqprocessor.updtmsgrsp(p_msgreuid varchar, p_rcvdmsg varchar, OUT p_res_code numeric) AS $$
+BEGIN
+    UPDATE mq_msg SET msg_received = p_rcvdmsg, received_at = now() WHERE msg_rquid = p_msgreuid;
+    p_res_code := CASE WHEN FOUND THEN 0 ELSE 1 END;
+END $$ LANGUAGE plpgsql;

@@ -257,7 +257,7 @@ namespace InternalFundsTransferMsgProcessor
             // entities while it is parsed.
             xXmlDoc.XmlResolver = null;
             // The file is expected next to the executing assembly.
-            string strFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string strFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             xXmlDoc.Load(strFolder + "\\InternalFundsTransferCfg.xml");
 
             XmlNodeList XList = xXmlDoc.SelectNodes("/InternalFundsTransfer/Config");
