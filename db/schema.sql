@@ -65,3 +65,49 @@ BEGIN
     UPDATE mq_msg SET msg_received = p_rcvdmsg, received_at = now() WHERE msg_rquid = p_msgreuid;
     p_res_code := CASE WHEN FOUND THEN 0 ELSE 1 END;
 END $$ LANGUAGE plpgsql;
+
+-- Card-scheme clearing file loader (EJCSLoader): job control, process log, and the sample
+-- scheme's tables. Rows go temp -> clearing (main) -> transactions (the fetch procedure).
+CREATE TABLE application_job (
+    job_name   varchar(50) PRIMARY KEY,
+    status     varchar(10) NOT NULL,               -- RUNNING, ENDED
+    proc_date  varchar(6),
+    file_name  varchar(200),
+    start_time timestamp,
+    end_time   timestamp,
+    end_msg    varchar(500)
+);
+CREATE TABLE channels_process_log (
+    file_number       numeric NOT NULL,
+    channel           numeric NOT NULL,
+    file_date         varchar(6),
+    file_id           varchar(200) NOT NULL,
+    processing_status varchar(3) NOT NULL,          -- 001 in process, 002 processed, 003 failed
+    total_records     numeric,
+    records_loaded    numeric,
+    records_rejected  numeric,
+    start_time        timestamp,
+    end_time          timestamp
+);
+CREATE SEQUENCE mada_cs_file_seq;
+CREATE TABLE mada_cs_temp (
+    file_number numeric NOT NULL,
+    card_number varchar(19),
+    txn_date    varchar(6),
+    amount      numeric(14,2),
+    currency    varchar(3),
+    auth_code   varchar(6),
+    terminal_id varchar(8)
+);
+CREATE TABLE mada_cs_clearing (LIKE mada_cs_temp);
+CREATE TABLE mada_cs_txn (LIKE mada_cs_temp);
+
+CREATE SCHEMA mada_cs;
+
+-- Moves the file's rows from the clearing table on to the transactions table.
+CREATE FUNCTION mada_cs.fetch_clearing(p_file_number numeric, OUT p_res_code numeric, OUT p_res_msg varchar, OUT p_status varchar) AS $$
+BEGIN
+    INSERT INTO mada_cs_txn SELECT * FROM mada_cs_clearing WHERE file_number = p_file_number;
+    DELETE FROM mada_cs_clearing WHERE file_number = p_file_number;
+    p_res_code := 0; p_res_msg := 'Successful'; p_status := 'Successful';
+END $$ LANGUAGE plpgsql;

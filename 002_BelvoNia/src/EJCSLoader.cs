@@ -13,6 +13,7 @@ using System.Globalization;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using DecryptLibrary;
+using SettlProcessor;
 
 namespace BelvoNia
 {
