@@ -614,7 +614,7 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         string file_date = DateTime.ParseExact(sDate, "yyMMdd", null).ToString("yyMMdd");
 
         SettlFileGenerator gen = new SettlProcessor.SettlFileGenerator();
-        gen.Gen_Settl(System.Configuration.ConfigurationManager.AppSettings["Gen_settle_location"].ToString(), "MADA", file_date, ref resPath);
+        gen.Gen_Settl(System.Configuration.ConfigurationManager.AppSettings["Gen_settle_location"].ToString(), "MADA", file_date, out resPath);
     }
     //Delete Match CS Entry
     private Boolean Delete_CS_Entry(string event_code, int File_no, ref string error)
