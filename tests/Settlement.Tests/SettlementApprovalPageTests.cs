@@ -19,7 +19,7 @@ namespace Settlement.Tests
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM span_settlement_summary WHERE settl_date = '230201' AND narrative = 'Adj Difference In POS' AND amount = 9.50"));
             Assert.Equal(9.50m, TestDb.Scalar("SELECT credit_amt FROM mada_settl_entry WHERE settl_date = '230201' AND event_code = 'EVS01-ADJ'"));
             Assert.Contains("<td style=\"background-color:SandyBrown;\">SPSETSUM</td><td>S01</td>", page.Html);
-            Assert.Contains("name=\"GV_Settlement$ctl04$Chk_Diff\" id=\"GV_Settlement_ctl04_Chk_Diff_2\" title=\"Book difference\" class=\"aspNetDisabled\"", page.Html);
+            Assert.Contains("name=\"GV_Settlement$ctl04$Chk_Diff\" disabled=\"disabled\"", page.Html);
         }
 
         [Fact]
