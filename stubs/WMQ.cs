@@ -90,19 +90,19 @@ namespace IBM.WMQ
             return copy;
         }
 
+        // The message taken off a queue is the queue's own copy, made at Put, so it is taken over as it is.
         internal void Fill(MQMessage from)
         {
-            MQMessage copy = from.Copy();
-            MessageId = copy.MessageId;
-            CorrelationId = copy.CorrelationId;
-            Format = copy.Format;
-            CharacterSet = copy.CharacterSet;
-            Encoding = copy.Encoding;
-            MessageType = copy.MessageType;
-            Report = copy.Report;
-            ReplyToQueueName = copy.ReplyToQueueName;
-            ReplyToQueueManagerName = copy.ReplyToQueueManagerName;
-            text = copy.text;
+            MessageId = from.MessageId;
+            CorrelationId = from.CorrelationId;
+            Format = from.Format;
+            CharacterSet = from.CharacterSet;
+            Encoding = from.Encoding;
+            MessageType = from.MessageType;
+            Report = from.Report;
+            ReplyToQueueName = from.ReplyToQueueName;
+            ReplyToQueueManagerName = from.ReplyToQueueManagerName;
+            text = from.text;
             readPosition = 0;
         }
     }
