@@ -74,9 +74,14 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
 
 
 
-        command.ExecuteNonQuery();
-
-        connection.Close();
+        try
+        {
+            command.ExecuteNonQuery();
+        }
+        finally
+        {
+            connection.Close();
+        }
 
     }
 
@@ -166,9 +171,14 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         // Reprocess Failed Files->ex.(033020402-03-38-WT.pdf.584.A)
         command.Parameters["P_FILE_NUMBER"].Value = "";
 
-        command.ExecuteNonQuery();
-
-        connection.Close();
+        try
+        {
+            command.ExecuteNonQuery();
+        }
+        finally
+        {
+            connection.Close();
+        }
 
         if (command.Parameters["P_RSP"].Value.ToString() != "")
         {
@@ -219,7 +229,8 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
     protected void btn_Generate_Click(object sender, EventArgs e)
     {
         ExceptionUtility.LogEvent_Errors(0, "", "btn_Generate_Click", "Start");
-        // The entry grid is loaded here, and loadResult loads it again when the summary has rows.
+        // The entry grid is loaded here, and loadResult loads it again when the summary has rows;
+        // each load totals its rows anew.
         loadMTicketEntry(500, 1);
         loadResult(500, 1);
         pnl_result.Visible = true;
@@ -536,10 +547,14 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         command.Parameters["P_Amt"].Value = diff_sum_amt;
         command.Parameters["P_Amt_Sign"].Value = amt_sign;
         command.Parameters["P_Settle_Category"].Value = settl_category;
-        command.ExecuteNonQuery();
-
-
-        connection.Close();
+        try
+        {
+            command.ExecuteNonQuery();
+        }
+        finally
+        {
+            connection.Close();
+        }
 
         if (command.Parameters["p_res_msg"].Value.ToString() != "")
         {
@@ -582,9 +597,14 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
 
         command.Parameters["P_FILE_DATE"].Value = dtp_filter_sttlDate.date;
 
-        command.ExecuteNonQuery();
-
-        connection.Close();
+        try
+        {
+            command.ExecuteNonQuery();
+        }
+        finally
+        {
+            connection.Close();
+        }
 
         if (command.Parameters["P_RSP"].Value.ToString() != "")
         {
@@ -646,9 +666,14 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         command.Parameters["p_File_no"].Value = Convert.ToDecimal(File_no);
         command.Parameters["p_event_code"].Value = event_code;
 
-        command.ExecuteNonQuery();
-
-        connection.Close();
+        try
+        {
+            command.ExecuteNonQuery();
+        }
+        finally
+        {
+            connection.Close();
+        }
 
         string result = command.Parameters["p_res_code"].Value.ToString();
         error = command.Parameters["p_res_msg"].Value.ToString();
@@ -667,10 +692,11 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
     //Load Exchange Limit 
     public void MM_Exchg_Limit()
     {
+        OracleConnection connection = null;
         try
         {
             string connectionString = Helper.dbConnection();
-            OracleConnection connection = new OracleConnection(connectionString);
+            connection = new OracleConnection(connectionString);
 
             connection.Open();
 
@@ -705,17 +731,23 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
             ExceptionUtility.LogException(ex);
             lbl_error.Text = ex.Message;
         }
+        finally
+        {
+            if (connection != null)
+                connection.Close();
+        }
     }
     //Load Settlement Search 
     private void loadResult(int pageSize, int pageNumber)
     {
         ExceptionUtility.LogEvent_Errors(0, "", "loadResult", "Start");
+        OracleConnection connection = null;
         try
         {
             string connectionString = Helper.dbConnection();
 
 
-            OracleConnection connection = new OracleConnection(connectionString);
+            connection = new OracleConnection(connectionString);
 
             connection.Open();
 
@@ -845,15 +877,21 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
             ExceptionUtility.LogException(ex);
             lbl_error.Text = ex.Message;
         }
+        finally
+        {
+            if (connection != null)
+                connection.Close();
+        }
         ExceptionUtility.LogEvent_Errors(0, "", "loadResult", "End");
     }
 
     private void loadMTicketEntry(int pageSize, int pageNumber)
     {
+        OracleConnection connection = null;
         try
         {
             string connectionString = Helper.dbConnection();
-            OracleConnection connection = new OracleConnection(connectionString);
+            connection = new OracleConnection(connectionString);
 
             connection.Open();
 
@@ -892,6 +930,8 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
 
             connection.Close();
 
+            // The row-bound handler totals the rows afresh for this bind.
+            dbamtsum = cramtsum = vatdbsum = vatcrsum = 0;
             GV_TicketEntry.DataSource = ds;
             GV_TicketEntry.DataBind();
 
@@ -908,11 +948,11 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
                 GV_TicketEntry.FooterRow.Cells[0].Text = "Total Amount</br>Total VAT Amount";
 
                 GV_TicketEntry.FooterRow.Cells[3].HorizontalAlign = HorizontalAlign.Right;
-                // badd cancels vatdbsum, so this equals vatcrsum. Example: db 5.00 and cr 7.00
-                // give 7.00.
+                // The debit column's footer shows the debit VAT total, as the credit column's shows the
+                // credit VAT total.
                 double badd = Convert.ToDouble(vatcrsum) - Convert.ToDouble(vatdbsum);
                 double amoSum = Convert.ToDouble(vatdbsum) + badd;
-                GV_TicketEntry.FooterRow.Cells[3].Text = dbamtsum.ToString("N2") + "</br>" + amoSum.ToString("N2");
+                GV_TicketEntry.FooterRow.Cells[3].Text = dbamtsum.ToString("N2") + "</br>" + vatdbsum.ToString("N2");
 
                 GV_TicketEntry.FooterRow.Cells[4].HorizontalAlign = HorizontalAlign.Right;
                 GV_TicketEntry.FooterRow.Cells[4].Text = cramtsum.ToString("N2") + "</br>" + vatcrsum.ToString("N2");
@@ -944,6 +984,11 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         {
             ExceptionUtility.LogException(ex);
             lbl_error.Text = ex.Message;
+        }
+        finally
+        {
+            if (connection != null)
+                connection.Close();
         }
     }
 
@@ -1045,10 +1090,14 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
 
         OracleDataAdapter da = new OracleDataAdapter(command);
 
-        command.ExecuteNonQuery();
-
-
-        connection.Close();
+        try
+        {
+            command.ExecuteNonQuery();
+        }
+        finally
+        {
+            connection.Close();
+        }
         string result = command.Parameters["p_res_code"].Value.ToString();
 
         // A result code of "0" means success. The procedure's message is shown either way, in

@@ -43,7 +43,7 @@ namespace BelvoNia
         {
             string decRSAString = DecryptLibrary.DecryptLibrary.DecryptData(strEncryptedString);
 
-            StringBuilder tempString = new StringBuilder();
+            StringBuilder tempString = new StringBuilder(decRSAString.Length);
             //call dll decrypt
             rijndael_decrypt(decRSAString, tempString);
             decRSAString = tempString.ToString();
@@ -460,7 +460,6 @@ namespace BelvoNia
                             }
                         }
                     }
-                    iCount++;
                 }
 
                 objCCGenParser.objLogger.LogMsg("Before Executing Populating To Transaction Table ");
@@ -513,7 +512,7 @@ namespace BelvoNia
                         }
                         catch (Exception DBE)
                         {
-                            strResMsg = "Exception:Store Procedure Configuration Invalid, Check Logs";
+                            strProcessingStatus = "Exception:Store Procedure Configuration Invalid, Check Logs";
                             objChannelsPLog.PROCESSING_STATUS = "003";
                             objCCGenParser.objLogger.LogMsg("Error in Store Procedure Configuration Processing with DB Exception< "
                                 + objCCGenParser.FetchSPName + ">  exeption is " + DBE.Message);

@@ -46,7 +46,7 @@ namespace LanneRo
             {
                 // Failures are only logged, never rethrown, so callers cannot tell from this
                 // method whether the connection opened.
-                LogMsg("Error Code 008: Funciton OpenConnection: , ex Source: " + ex1.Source +", Message: "+ ex1.Message+" "+ oraCon.ConnectionString);
+                LogMsg("Error Code 008: Funciton OpenConnection: , ex Source: " + ex1.Source +", Message: "+ ex1.Message);
             }
         }
 

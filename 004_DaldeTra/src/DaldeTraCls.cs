@@ -20,10 +20,9 @@ namespace DaldeTra
         private static readonly object lockerToLog = new object();
 
         /// <summary>
-        /// These settings are static, so every instance shares them and the most recently
-        /// constructed instance's values apply to all of them.
+        /// Each instance keeps its own queue, manager, host and credential settings.
         /// </summary>
-        static String sSendQueueName, sReceiveQueueName, sQueueManagerName, sChannelInfo, sHostName, sHostPort, sUserID, sUserPass;
+        String sSendQueueName, sReceiveQueueName, sQueueManagerName, sChannelInfo, sHostName, sHostPort, sUserID, sUserPass;
         String sChannelName, sTransportType, sConnectionName;
 
         String sMessage;
@@ -113,6 +112,7 @@ namespace DaldeTra
                 }
                 catch (MQException mqex)
                 {
+                    QueueManagerObj.Disconnect();
                     return (mqex.Message);
                 }
 
@@ -125,6 +125,7 @@ namespace DaldeTra
                 }
                 catch (MQException mqex)
                 {
+                    QueueManagerObj.Disconnect();
                     return (mqex.Message);
                 }
 
@@ -158,6 +159,7 @@ namespace DaldeTra
                 }
                 catch (MQException mqex)
                 {
+                    QueueManagerObj.Disconnect();
                     return (mqex.Message);
                 }
                 ResMessageObj = new MQMessage();
@@ -202,12 +204,15 @@ namespace DaldeTra
                     LogMsg("Reason : " + mqex.Reason);
                     return (mqex.Message);
                 }
-                // This close and the disconnect below run only when a reply was read; every
-                // earlier return skips them.
-                if (ResQueueObj.OpenStatus == true)
-                    ResQueueObj.Close();
-                if (QueueManagerObj.OpenStatus == true)
-                    QueueManagerObj.Disconnect();
+                // Runs whether a reply was read or not; an earlier failure disconnects in its catch,
+                // which closes the queues that are still open.
+                finally
+                {
+                    if (ResQueueObj.OpenStatus == true)
+                        ResQueueObj.Close();
+                    if (QueueManagerObj.OpenStatus == true)
+                        QueueManagerObj.Disconnect();
+                }
             }
             else
             {

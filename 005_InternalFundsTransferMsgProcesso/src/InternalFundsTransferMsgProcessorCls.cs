@@ -480,19 +480,20 @@ namespace InternalFundsTransferMsgProcessor
         }
 
         /// <summary>
-        /// Builds an inquiry about a transfer whose outcome is unknown and records it before
-        /// returning. BuildMsgHeaderDoubt assigns a new sequence id to strMsgID before OrgMid reads
-        /// it, so OrgMid carries this inquiry's own id.
+        /// Builds an inquiry about the transfer last built by this instance, whose outcome is
+        /// unknown, and records it before returning. BuildMsgHeaderDoubt assigns a new sequence id
+        /// to strMsgID, so the transfer's id is kept first for OrgMid.
         /// </summary>
         public string BuildDoubtMsg()
         {
             ReadConfig();
             string strRequestMsg = "";
+            string strOrgMsgID = strMsgID;
             string strMsgHeader = BuildMsgHeaderDoubt();
 
             stNORLEDORMsgReqDatDbt sRequestBody = new stNORLEDORMsgReqDatDbt();
-            sRequestBody.OrgMid = strMsgID;
-            sRequestBody.OrgProCde = strMsgProcCodeDoubt;
+            sRequestBody.OrgMid = strOrgMsgID;
+            sRequestBody.OrgProCde = strMsgProCde;
             sRequestBody.OrgUsrIde = strMsgUsrIde;
             sRequestBody.Rsv1 = " ".PadLeft(44, ' ');
 
@@ -512,9 +513,6 @@ namespace InternalFundsTransferMsgProcessor
         {
             string strRespCode = "";
 
-            // The queue's no-message text is 21 characters long, so after this branch the else
-            // branch below also runs. The code is then recorded a second time and the raw text is
-            // what gets returned.
             if (strIncomingMsg.ToUpper() == "MQRC_NO_MSG_AVAILABLE")
             {
                 strRespCode = "TIMEOUT";
@@ -524,7 +522,7 @@ namespace InternalFundsTransferMsgProcessor
 
             // The code is the five characters at zero-based offsets 83 to 87, after the
             // fixed-width header fields that precede it.
-            if (strIncomingMsg.Length > 88)
+            else if (strIncomingMsg.Length > 88)
             {
                 strRespCode = strIncomingMsg.Substring(83, 5);
                 LanneRoObj.UpdateRcvdMsg(strMsgID, strIncomingMsg, strRespCode);
@@ -532,9 +530,8 @@ namespace InternalFundsTransferMsgProcessor
             else
             {
                 strRespCode = strIncomingMsg;
-                // This throws ArgumentOutOfRangeException for any reply shorter than 7 characters,
-                // including an empty one.
-                LanneRoObj.UpdateRcvdMsg(strMsgID, strIncomingMsg, strRespCode.Substring(1, 6));
+                // Padded so that a reply shorter than 7 characters, even an empty one, is recorded too.
+                LanneRoObj.UpdateRcvdMsg(strMsgID, strIncomingMsg, strRespCode.PadRight(7).Substring(1, 6));
             }
 
             return strRespCode;
@@ -555,7 +552,7 @@ namespace InternalFundsTransferMsgProcessor
                 LanneRoObj.UpdateRcvdMsg(strMsgID, strIncomingMsg, strRespCode.Substring(1, 6));
             }
 
-            if (strIncomingMsg.Length > 352)
+            else if (strIncomingMsg.Length > 352)
             {
                 // Example: if offset 349 holds 'A' and offset 351 holds 'B', the result is "AB".
                 strRespCode = strIncomingMsg.Substring(349, 1) + strIncomingMsg.Substring(351, 1);
@@ -564,8 +561,7 @@ namespace InternalFundsTransferMsgProcessor
             else
             {
                 strRespCode = strIncomingMsg;
-                // As in ParseRespCode, a reply shorter than 7 characters throws here.
-                LanneRoObj.UpdateRcvdMsg(strMsgID, strIncomingMsg, strRespCode.Substring(1, 6));
+                LanneRoObj.UpdateRcvdMsg(strMsgID, strIncomingMsg, strRespCode.PadRight(7).Substring(1, 6));
             }
 
             return strRespCode;

@@ -127,6 +127,8 @@ namespace SettlProcessor
             strProcName = "";
             strInParameters = null;
             stroutParameters = null;
+            // The lists are read anew for each procedure, so none is left from an earlier one.
+            inParamNames = inParamTypes = inParamValues = inParamDefValues = outParamNames = outParamTypes = null;
             try
             {
                 if (content != null)

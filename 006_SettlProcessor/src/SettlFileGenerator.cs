@@ -25,12 +25,13 @@ namespace SettlProcessor
 
         /// <summary>
         /// Decryption runs in two stages: the managed library first, then the native routine. The
-        /// native call writes into a StringBuilder with default capacity.
+        /// native call writes into a StringBuilder as large as its input, which the decrypted text
+        /// does not outgrow.
         /// </summary>
         private static string decryptConnectionString(string strEncryptedString)
         {
             string strDecryptedString = DecryptLibrary.DecryptLibrary.DecryptData(strEncryptedString);
-            StringBuilder outputString_buffer = new StringBuilder();
+            StringBuilder outputString_buffer = new StringBuilder(strDecryptedString.Length);
             rijndael_decrypt(strDecryptedString, outputString_buffer);
             strDecryptedString = outputString_buffer.ToString();
             return strDecryptedString;
@@ -176,6 +177,7 @@ namespace SettlProcessor
                     }
                     catch (Exception ex)
                     {
+                        output.Close();
                         respMsg = "Error in Stored Procedure Configuration Processing with DB Exception< " + cfgReader.FetchSPName + ">  exeption is " + ex.Message;
                         objLogger.LogMsg("Error in Stored Procedure Configuration Processing with DB Exception< " + cfgReader.FetchSPName + ">  exeption is " + ex.Message);
                         return -2;
@@ -185,10 +187,11 @@ namespace SettlProcessor
 
 
 
-                // This is also reached when the fetch config fails to load, or when the update is
-                // not confirmed, so a 0 return alone does not prove the file was recorded.
-                respMsg = "Process Completed Successfully!!";
-                return 0;
+                // Reached only when the fetch config fails to load, or when the update is not
+                // confirmed: the file was not recorded.
+                output.Close();
+                respMsg = "There is error in recording the settlement file, please refer to the logs";
+                return -2;
             }
             catch (Exception ex)
             {

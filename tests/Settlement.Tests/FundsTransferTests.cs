@@ -1,6 +1,8 @@
 using System.IO;
+using System.Reflection;
 using DaldeTra;
 using FundsTransfer;
+using IBM.WMQ;
 using InternalFundsTransferMsgProcessor;
 using Xunit;
 
@@ -37,8 +39,10 @@ namespace Settlement.Tests
             Assert.StartsWith("FTINTXFRRCNS", request);
             Assert.Equal("00000002500075", request.Substring(request.IndexOf("BSAR") + 4, 14));
             Assert.Null(Received(request));
+            DaldeTraCls mq = Mq(Program.RequestQueueName, Program.ReplyQueueName);
+            Mq("OTHER.REQUEST", "OTHER.REPLY");
 
-            string reply = Mq(Program.RequestQueueName, Program.ReplyQueueName).ProcessMessage(request, "600", false);
+            string reply = mq.ProcessMessage(request, "600", false);
 
             Assert.Equal("00000", processor.ParseRespCode(reply));
             Assert.Equal(reply, Received(request));
@@ -48,7 +52,10 @@ namespace Settlement.Tests
         public void Inquiry_RoundTrip_ReadsTheOriginalsStatus()
         {
             InternalFundsTransferMsgProcessorCls processor = new InternalFundsTransferMsgProcessorCls(ConnectionString, LogDir);
+            string request = processor.BuildMsg("900100", "0110000001001", "0220000002002", "100", "100", "SAR", "SAR", "Unknown", "Outcome", "45");
             string inquiry = processor.BuildDoubtMsg();
+            Assert.StartsWith("FTINQDBT", inquiry);
+            Assert.EndsWith("FTINTXFR" + request.Substring(8, 12) + "BACKOFFICESETTLEMENT" + new string(' ', 44), inquiry);
 
             string reply = Mq(Program.RequestQueueName, Program.ReplyQueueName).ProcessMessage(inquiry, "600", true);
 
@@ -62,10 +69,12 @@ namespace Settlement.Tests
             InternalFundsTransferMsgProcessorCls processor = new InternalFundsTransferMsgProcessorCls(ConnectionString, LogDir);
             string request = processor.BuildMsg("900100", "0110000001001", "0220000002002", "100", "100", "SAR", "SAR", "No", "Reply", "43");
 
-            string reply = Mq("NOBODY.REQUEST", "NOBODY.REPLY").ProcessMessage(request, "600", false);
+            DaldeTraCls mq = Mq("NOBODY.REQUEST", "NOBODY.REPLY");
+            string reply = mq.ProcessMessage(request, "600", false);
 
             Assert.Equal("MQRC_NO_MSG_AVAILABLE", reply);
-            Assert.Equal("MQRC_NO_MSG_AVAILABLE", processor.ParseRespCode(reply));
+            Assert.False(((MQQueueManager)typeof(DaldeTraCls).GetField("QueueManagerObj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mq)).OpenStatus);
+            Assert.Equal("TIMEOUT", processor.ParseRespCode(reply));
             Assert.Equal("MQRC_NO_MSG_AVAILABLE", Received(request));
         }
 
@@ -82,6 +91,18 @@ namespace Settlement.Tests
         }
 
         [Fact]
+        public void LanneRo_LogsAFailedLoginWithoutTheConnectionString()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ft_login_" + Path.GetRandomFileName())).FullName;
+
+            new LanneRo.LanneRo("Data Source=no_such_db; User Id=u; Password=not_for_the_log;", dir).OpenConnection();
+
+            string log = File.ReadAllText(Directory.GetFiles(dir)[0]);
+            Assert.Contains("Error Code 008", log);
+            Assert.DoesNotContain("not_for_the_log", log);
+        }
+
+        [Fact]
         public void Parsers_GiveAShortReplyBackWhole()
         {
             InternalFundsTransferMsgProcessorCls processor = new InternalFundsTransferMsgProcessorCls(ConnectionString, LogDir);
@@ -89,11 +110,17 @@ namespace Settlement.Tests
 
             Assert.Equal("REJECTED BY HOST", processor.ParseRespCode("REJECTED BY HOST"));
             Assert.Equal("REJECTED BY HOST", Received(request));
+            request = processor.BuildMsg("900100", "0110000001001", "0220000002002", "100", "100", "SAR", "SAR", "Short", "Reply", "46");
+            Assert.Equal("NAK", processor.ParseRespCode("NAK"));
+            Assert.Equal("NAK", Received(request));
 
             string inquiry = processor.BuildDoubtMsg();
             string shortInquiryReply = new string('0', 200);
             Assert.Equal(shortInquiryReply, processor.ParseRespCodeDoubt(shortInquiryReply));
             Assert.Equal(shortInquiryReply, Received(inquiry));
+            inquiry = processor.BuildDoubtMsg();
+            Assert.Equal("", processor.ParseRespCodeDoubt(""));
+            Assert.Equal("", Received(inquiry));
         }
     }
 }

@@ -6,6 +6,9 @@ namespace Settlement.Tests
     [Collection("Page")]
     public class MonthlySettlementPageTests
     {
+        // The entry grid's footer for Seed's entries: debit and credit totals, each over its VAT total.
+        public const string EntryTotals = "Total AmountTotal VAT Amount|&nbsp;|&nbsp;|1,500.250.00|530.0012.50|Difference(CR-DB)|-970.25|&nbsp;|&nbsp;|&nbsp;";
+
         // A settlement date's PDF file, its summary (POS with a 9.50 difference, ATM with none) and
         // its entries: an auto entry, a VAT entry, a manual entry and a processed one.
         public static void Seed(string date, int fileNumber, string fileStatus)
@@ -44,7 +47,7 @@ namespace Settlement.Tests
             Assert.Equal("&nbsp;|&nbsp;|Total|1,490.50|1,500.00|9.50|&nbsp;", summary[6]);
             string[] entries = page.Rows("GV_TicketEntry");
             Assert.Equal(6, entries.Length);
-            Assert.Equal("Total AmountTotal VAT Amount|&nbsp;|&nbsp;|1,500.2512.50|530.0012.50|Difference(CR-DB)|-970.25|&nbsp;|&nbsp;|&nbsp;", entries[5]);
+            Assert.Equal(EntryTotals, entries[5]);
         }
 
         [Fact]
@@ -105,6 +108,7 @@ namespace Settlement.Tests
 
             page.Post("230107", "btn_Generate", "Generate");
             Assert.StartsWith("MADA POS settlement (corrected)|", page.Rows("GV_TicketEntry")[1]);
+            Assert.Equal(EntryTotals, page.Rows("GV_TicketEntry")[5]);
 
             page.Click("230107", "Clear");
             Assert.Contains("name=\"dtp_filter_sttlDate$txt_date\" id=\"dtp_filter_sttlDate_txt_date\" placeholder", page.Html);

@@ -44,6 +44,23 @@ namespace Settlement.Tests
         }
 
         [Fact]
+        public void Gen_Settl_FailsAndReleasesTheFileWhenTheFetchCannotRun()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "settl_gen_" + Path.GetRandomFileName())).FullName;
+            Directory.CreateDirectory(Path.Combine(dir, "ERROR_LOG"));
+            File.Copy(Path.Combine(ConfigDir, "SettlProcessor_Config.xml"), Path.Combine(dir, "SettlProcessor_Config.xml"));
+            string msg;
+
+            File.WriteAllText(Path.Combine(dir, "MADA_Settl_DB_Config.xml"), "<EvlevexDBCfg/>");
+            Assert.Equal(-2, new SettlFileGenerator().Gen_Settl(dir, "MADA", "240301", out msg));
+            File.Open("/tmp/MADA_SETTL_20240301.TXT", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
+            File.WriteAllText(Path.Combine(dir, "MADA_Settl_DB_Config.xml"), File.ReadAllText(Path.Combine(ConfigDir, "MADA_Settl_DB_Config.xml")).Replace("MADA_SETTL.FETCH_ENTRIES", "MADA_SETTL.NO_SUCH_FETCH"));
+            Assert.Equal(-2, new SettlFileGenerator().Gen_Settl(dir, "MADA", "240301", out msg));
+            File.Open("/tmp/MADA_SETTL_20240301.TXT", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void LoadSPConfiguration_ChecksItsLists()
         {
             ConfigReader reader = new ConfigReader(ConfigDir, "MADA");
@@ -65,6 +82,8 @@ namespace Settlement.Tests
                 "<NAMESONLY><ObjectName>PKG.N</ObjectName><InParameterNames>A</InParameterNames></NAMESONLY></EvlevexDBCfg>");
 
             Assert.True(new ConfigReader(dir, "MADA").LoadSPConfiguration(dir, "MADA", null, "NOPARAMS", out proc, out inParams, out outParams));
+            Assert.Null(inParams);
+            Assert.True(reader.LoadSPConfiguration(dir, "MADA", null, "NOPARAMS", out proc, out inParams, out outParams));
             Assert.Null(inParams);
             Assert.False(new ConfigReader(dir, "MADA").LoadSPConfiguration(dir, "MADA", null, "MISMATCH", out proc, out inParams, out outParams));
             Assert.False(new ConfigReader(dir, "MADA").LoadSPConfiguration(dir, "MADA", null, "NAMESONLY", out proc, out inParams, out outParams));

@@ -68,6 +68,7 @@ namespace Settlement.Tests
             page.Click("230204", "Submit for Approval");
             Assert.Equal("Submitted for approval", page.Span("lbl_error"));
             Assert.Equal("001", page.Span("lbl_Status"));
+            Assert.Equal(MonthlySettlementPageTests.EntryTotals, page.Rows("GV_TicketEntry")[5]);
             page.Click("230204", "Reject");
             Assert.Equal("Rejected", page.Span("lbl_error"));
             Assert.Equal("008", TestDb.Scalar("SELECT DISTINCT cs_gl_code FROM mada_settl_entry WHERE settl_date = '230204'"));
