@@ -950,8 +950,6 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
                 GV_TicketEntry.FooterRow.Cells[3].HorizontalAlign = HorizontalAlign.Right;
                 // The debit column's footer shows the debit VAT total, as the credit column's shows the
                 // credit VAT total.
-                double badd = Convert.ToDouble(vatcrsum) - Convert.ToDouble(vatdbsum);
-                double amoSum = Convert.ToDouble(vatdbsum) + badd;
                 GV_TicketEntry.FooterRow.Cells[3].Text = dbamtsum.ToString("N2") + "</br>" + vatdbsum.ToString("N2");
 
                 GV_TicketEntry.FooterRow.Cells[4].HorizontalAlign = HorizontalAlign.Right;
