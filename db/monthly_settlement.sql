@@ -1,4 +1,4 @@
--- The Monthly Settlement page's tables and procedures (001_part). Entries are mada_settl_entry
+-- The Monthly Settlement page's tables and procedures (MonthlySettlement). Entries are mada_settl_entry
 -- (schema.sql). The user id that every procedure takes is recorded where a row is written.
 
 CREATE TABLE sys_param (

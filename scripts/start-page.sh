@@ -6,4 +6,4 @@ cd "$(dirname "$0")/.."
 bash scripts/db.sh
 dotnet build Settlement.slnx
 export MONO_IOMAP=all
-exec mono 001_part/bin/WebHost.exe "${PORT:-8080}"
+exec mono MonthlySettlement/bin/WebHost.exe "${PORT:-8080}"

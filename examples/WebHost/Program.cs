@@ -1,7 +1,7 @@
 // Example host: Debian's xsp4 dies at start on this Mono, so this console program does the host's
-// part and no more. It serves the site folder (default: 001_part) with System.Web.Hosting's
+// part and no more. It serves the site folder (default: MonthlySettlement) with System.Web.Hosting's
 // ApplicationHost behind an HttpListener on 127.0.0.1, GET and POST.
-// Usage: mono 001_part/bin/WebHost.exe [port, default 8080] [site folder]
+// Usage: mono MonthlySettlement/bin/WebHost.exe [port, default 8080] [site folder]
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -16,7 +16,7 @@ namespace Settlement.Tests
         // A copy of the sample config folder, so that runs move no tracked file.
         private static string ConfigCopy()
         {
-            string source = Path.Combine(TestDb.Root, "002_BelvoNia", "config");
+            string source = Path.Combine(TestDb.Root, "BelvoNia", "config");
             string dir = Path.Combine(Path.GetTempPath(), "cs_cfg_" + Path.GetRandomFileName());
             foreach (string sub in new[] { "", "ERROR_LOG", "input", "backup" })
                 Directory.CreateDirectory(Path.Combine(dir, sub));

@@ -17,7 +17,7 @@ namespace Settlement.Tests
 
         public PageHost()
         {
-            string site = Path.Combine(TestDb.Root, "001_part");
+            string site = Path.Combine(TestDb.Root, "MonthlySettlement");
             host = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(site, "bin", "WebHost.exe") + "\" 18181 \"" + site + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             host.StandardOutput.ReadLine();
         }

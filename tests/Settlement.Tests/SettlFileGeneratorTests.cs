@@ -7,7 +7,7 @@ namespace Settlement.Tests
 {
     public class SettlFileGeneratorTests
     {
-        private static readonly string ConfigDir = Path.Combine(TestDb.Root, "006_SettlProcessor", "config");
+        private static readonly string ConfigDir = Path.Combine(TestDb.Root, "SettlProcessor", "config");
 
         [Fact]
         public void Gen_Settl_WritesTheApprovedEntriesBetweenHeaderAndTrailer()
