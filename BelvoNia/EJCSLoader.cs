@@ -227,7 +227,7 @@ namespace BelvoNia
                     string[] lstFileNames;
                     string[] stringSeparators = new string[] { "," };
 
-                    lstFileNames = objCCGenParser.VerifyHealth.ToString().Split(stringSeparators, StringSplitOptions.None);
+                    lstFileNames = objCCGenParser.VerifyHealth.Split(stringSeparators, StringSplitOptions.None);
 
                     foreach (string item in lstFileNames)
                     {

@@ -357,9 +357,7 @@ namespace InternalFundsTransferMsgProcessor
             sRequestMsg.SibNonRep = " ".PadLeft(50, ' ');
             sRequestMsg.Rsv3 = " ".PadLeft(4, ' ');
 
-            string strTmp = MyStructureMarshal(sRequestMsg);
-
-            return strTmp;
+            return MyStructureMarshal(sRequestMsg);
         }
 
         /// <summary>
@@ -411,9 +409,7 @@ namespace InternalFundsTransferMsgProcessor
             sRequestMsg.SibNonRep = " ".PadLeft(50, ' ');
             sRequestMsg.Rsv3 = " ".PadLeft(4, ' ');
 
-            string strTmp = MyStructureMarshal(sRequestMsg);
-
-            return strTmp;
+            return MyStructureMarshal(sRequestMsg);
         }
 
         /// <summary>

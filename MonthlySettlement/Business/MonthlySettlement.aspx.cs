@@ -306,7 +306,7 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
             {
                 if (spsetsum != 0)
                 {
-                    e.Row.Cells[5].Text = Convert.ToDecimal(spsetsum).ToString("n2");
+                    e.Row.Cells[5].Text = spsetsum.ToString("n2");
                 }
                 spsetsum = 0;
             }
@@ -366,7 +366,7 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
                 {
                     // Difference = net minus the absolute amount. Example: net 1,000.00 and amount
                     // -990.50 give 9.50.
-                    e.Row.Cells[7].Text = Convert.ToDecimal(Convert.ToDecimal(e.Row.Cells[6].Text) - Math.Abs(Convert.ToDecimal(e.Row.Cells[5].Text))).ToString("n2");
+                    e.Row.Cells[7].Text = (Convert.ToDecimal(e.Row.Cells[6].Text) - Math.Abs(Convert.ToDecimal(e.Row.Cells[5].Text))).ToString("n2");
 
                     if (Convert.ToDecimal(e.Row.Cells[7].Text) != 0)
                     {
@@ -633,7 +633,7 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         // throws before generation starts.
         string file_date = DateTime.ParseExact(sDate, "yyMMdd", null).ToString("yyMMdd");
 
-        SettlFileGenerator gen = new SettlProcessor.SettlFileGenerator();
+        SettlFileGenerator gen = new SettlFileGenerator();
         gen.Gen_Settl(System.Configuration.ConfigurationManager.AppSettings["Gen_settle_location"].ToString(), "MADA", file_date, out resPath);
     }
     //Delete Match CS Entry
@@ -826,7 +826,7 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
 
                     // Footer difference = net total minus the magnitude total. Example: 2,000.00 -
                     // 1,980.00 gives 20.00.
-                    GV_Settlement.FooterRow.Cells[7].Text = Convert.ToDecimal(Convert.ToDecimal(netsum) - Convert.ToDecimal(amtsum)).ToString("N2");
+                    GV_Settlement.FooterRow.Cells[7].Text = (netsum - amtsum).ToString("N2");
                     GV_Settlement.FooterRow.Cells[7].HorizontalAlign = HorizontalAlign.Right;
 
                     if (GV_Settlement.FooterRow.Cells[5].Text.Contains("-"))
@@ -1015,13 +1015,13 @@ public partial class Business_MonthlySettlement : System.Web.UI.Page
         {
             int rowIndex = int.Parse(e.CommandArgument.ToString());
             string key = GV_TicketEntry.DataKeys[rowIndex].Value.ToString();
-            string evntCode = GV_TicketEntry.Rows[rowIndex].Cells[7].Text.ToString();
+            string evntCode = GV_TicketEntry.Rows[rowIndex].Cells[7].Text;
             // Convert.ToInt16 limits file numbers here to 32767.
             int file_No = Convert.ToInt16(GV_TicketEntry.Rows[rowIndex].Cells[8].Text);
             string error = "";
 
-            string status = GV_TicketEntry.Rows[rowIndex].Cells[9].Text.ToString();
-            string autoEntry = GV_TicketEntry.Rows[rowIndex].Cells[10].Text.ToString();
+            string status = GV_TicketEntry.Rows[rowIndex].Cells[9].Text;
+            string autoEntry = GV_TicketEntry.Rows[rowIndex].Cells[10].Text;
 
             // Only cancelled or entered rows may be deleted, and only auto entries (flag "Y"). The
             // status check reads the first six characters, so the status text must be at least
