@@ -96,7 +96,7 @@ namespace DaldeTra
             return ReturnResult;
         }
 
-        public String ProcessMessage(String sMsg, String sTimeOut, bool bDoutMsg)
+        public String ProcessMessage(String sMsg, String sTimeOut, bool bDoubtMsg)
         {
             // A connection is opened on every call, and both queues are opened again.
             String ReturnResult = ConnectMQ();
@@ -179,7 +179,7 @@ namespace DaldeTra
                     LogMsg("Try to receive/read the response message");
                     ResQueueObj.Get(ResMessageObj, gmo);
                     LogMsg("...");
-                    if (bDoutMsg)
+                    if (bDoubtMsg)
                     {
                         ResMessageObj.Encoding = 420;
                         ResMessageObj.CharacterSet = 1256;
